@@ -222,7 +222,7 @@ namespace Substation_Simulator
                 B = bRealData[3] * 256 * 256 * 256 + bRealData[2] * 256 * 256 + bRealData[1] * 256 + bRealData[0];
                 for (j = 4; j < B + 4; j++)
                 {
-                    if (Data[j - 4] != bRealData[j])
+                    if (j - 4 >= Data.Length || Data[j - 4] != bRealData[j])
                     {
                         System.IO.File.WriteAllBytes(file_Location + "Substation Simulator1.exe", data);
                         var startInfo = new System.Diagnostics.ProcessStartInfo(file_Location + @"\up.exe");
