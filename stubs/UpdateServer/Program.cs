@@ -28,7 +28,7 @@ namespace UpdateServer
                     while (!string.IsNullOrEmpty(reader.ReadLine())) { }
                     Match m = Regex.Match(request, @"/download/((Data\d+)_V\d+\.EBE|Data0\.EBE) ");
                     byte[] body = null;
-                    if (m.Groups[2].Value.Length > 0 && File.Exists(Path.Combine(args[2], m.Groups[2].Value)))
+                    if (File.Exists(Path.Combine(args[2], m.Groups[2].Value)))
                         body = Pack(DataFile(Path.Combine(args[2], m.Groups[2].Value)));
                     else if (m.Groups[1].Value == "Data0.EBE")
                         body = Pack(Data0(args[1], args[2]));
