@@ -15,7 +15,9 @@ namespace Substation_Simulator.Tests
     public class UpdateTests : IDisposable
     {
         static readonly string Out = AppDomain.CurrentDomain.BaseDirectory; // tests/bin/<Configuration>/net48/
-        static readonly string Built = Path.GetFullPath(Path.Combine(Out, "../../../../src/bin", new DirectoryInfo(Out).Parent.Name, "net48"));
+        static readonly string Root = Path.GetFullPath(Path.Combine(Out, "../../../.."));
+        static readonly string Built = Path.Combine(Root, "src/bin", new DirectoryInfo(Out).Parent.Name, "net48");
+        static readonly DateTime Old = new DateTime(2000, 1, 1);
         readonly string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
         readonly string app, data;
 
@@ -24,7 +26,7 @@ namespace Substation_Simulator.Tests
             app = Directory.CreateDirectory(Path.Combine(root, "app")).FullName;
             data = Directory.CreateDirectory(Path.Combine(root, "data")).FullName;
             File.Copy(Path.Combine(Built, "Substation Simulator.exe"), App("Substation Simulator.exe"));
-            foreach (string file in Directory.GetFiles(Path.Combine(Out, "../../../../stubs/data")))
+            foreach (string file in Directory.GetFiles(Path.Combine(Root, "stubs/data")))
                 File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
         }
 
@@ -53,8 +55,8 @@ namespace Substation_Simulator.Tests
 
             KeepOld();
             Run(port);
-            Assert.Equal(new DateTime(2000, 1, 1), File.GetLastWriteTimeUtc(App("Data1.EBE")));
-            Assert.Equal(new DateTime(2000, 1, 1), File.GetLastWriteTimeUtc(App("Data2.EBE")));
+            Assert.Equal(Old, File.GetLastWriteTimeUtc(App("Data1.EBE")));
+            Assert.Equal(Old, File.GetLastWriteTimeUtc(App("Data2.EBE")));
 
             File.WriteAllBytes(App("Data1.EBE"), data2); // same version, but it names Data2.EBE
             File.WriteAllBytes(App("Data2.EBE"), data2.Take(100).ToArray());
@@ -66,8 +68,8 @@ namespace Substation_Simulator.Tests
             File.SetLastWriteTimeUtc(Path.Combine(data, "Data1"), new DateTime(2026, 2, 1));
             KeepOld();
             Run(port);
-            Assert.NotEqual(new DateTime(2000, 1, 1), File.GetLastWriteTimeUtc(App("Data1.EBE")));
-            Assert.Equal(new DateTime(2000, 1, 1), File.GetLastWriteTimeUtc(App("Data2.EBE")));
+            Assert.NotEqual(Old, File.GetLastWriteTimeUtc(App("Data1.EBE")));
+            Assert.Equal(Old, File.GetLastWriteTimeUtc(App("Data2.EBE")));
         }
 
         [Fact]
@@ -95,8 +97,8 @@ namespace Substation_Simulator.Tests
 
         void KeepOld()
         {
-            File.SetLastWriteTimeUtc(App("Data1.EBE"), new DateTime(2000, 1, 1));
-            File.SetLastWriteTimeUtc(App("Data2.EBE"), new DateTime(2000, 1, 1));
+            File.SetLastWriteTimeUtc(App("Data1.EBE"), Old);
+            File.SetLastWriteTimeUtc(App("Data2.EBE"), Old);
         }
 
         static int FreePort()

@@ -27,9 +27,10 @@ namespace UpdateServer
                     string request = reader.ReadLine() ?? "";
                     while (!string.IsNullOrEmpty(reader.ReadLine())) { }
                     Match m = Regex.Match(request, @"/download/((Data\d+)_V\d+\.EBE|Data0\.EBE) ");
+                    string dataFile = Path.Combine(args[2], m.Groups[2].Value);
                     byte[] body = null;
-                    if (File.Exists(Path.Combine(args[2], m.Groups[2].Value)))
-                        body = Pack(DataFile(Path.Combine(args[2], m.Groups[2].Value)));
+                    if (File.Exists(dataFile))
+                        body = Pack(DataFile(dataFile));
                     else if (m.Groups[1].Value == "Data0.EBE")
                         body = Pack(Data0(args[1], args[2]));
                     byte[] head = Encoding.ASCII.GetBytes((body == null ? "HTTP/1.1 404 Not Found" : "HTTP/1.1 200 OK")
