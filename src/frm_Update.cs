@@ -40,7 +40,7 @@ namespace Substation_Simulator
         private void timer2_Tick(object sender, EventArgs e)
         {
             int h2 = DateTime.Now.Hour * 3600 + DateTime.Now.Minute * 60 + DateTime.Now.Second;
-            int h = h2 - h1;
+            int h = (h2 - h1 + 86400) % 86400;
             lblTimer.Text = string.Format(" {0}:{1}:{2}", h / 3600, (h % 3600) / 60, h % 60);
             if (h > 0)
                 if (h % 5 == 0 && (lbl_State.Text == "برقراری ارتباط با سرور" || lbl_State.Text == "تلاش مجدد"))
@@ -152,7 +152,7 @@ namespace Substation_Simulator
 
             if (str_Data_Name != "Data0")
             {
-                File.WriteAllBytes(file_Location + str_Data_Name, e.Result);
+                if (i == 1) File.WriteAllBytes(file_Location + str_Data_Name, e.Result);
                 timer1.Enabled = true;
                 return;
 

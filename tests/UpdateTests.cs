@@ -39,9 +39,14 @@ namespace Substation_Simulator.Tests
         [Fact]
         public void FirstStartWritesUpdaterAndFetchesDataFilesThenShowsMainWindow()
         {
-            Run(Serve(Built));
+            int port = Serve(Built);
+            Run(port);
             Assert.Equal(File.ReadAllBytes(Path.Combine(Built, "up.exe")), File.ReadAllBytes(App("up.exe")));
             Assert.True(File.Exists(App("Data1.EBE")) && File.Exists(App("Data2.EBE")));
+
+            File.Delete(App("Data2.EBE"));
+            Run(DropDataFiles(port));
+            Assert.False(File.Exists(App("Data2.EBE")));
         }
 
         [Fact]
@@ -115,6 +120,29 @@ namespace Substation_Simulator.Tests
             int port = FreePort();
             new Thread(() => UpdateServer.Program.Main(new[] { port.ToString(), programFolder, data })) { IsBackground = true }.Start();
             return port;
+        }
+
+        // passes Data0.EBE on to the server and drops every data file's request, as a lost connection would
+        static int DropDataFiles(int port)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                while (true)
+                    using (TcpClient client = listener.AcceptTcpClient())
+                    {
+                        var request = new byte[4096];
+                        int length = client.GetStream().Read(request, 0, request.Length);
+                        if (Encoding.ASCII.GetString(request, 0, length).Contains("/Data0.EBE "))
+                            using (var server = new TcpClient("127.0.0.1", port))
+                            {
+                                server.GetStream().Write(request, 0, length);
+                                server.GetStream().CopyTo(client.GetStream());
+                            }
+                    }
+            }) { IsBackground = true }.Start();
+            return ((IPEndPoint)listener.LocalEndpoint).Port;
         }
 
         Process Start(int port)
