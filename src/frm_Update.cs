@@ -51,12 +51,12 @@ namespace Substation_Simulator
             timer1.Enabled = false;
             int i;
             // choose data and update
-            for (i = 0; i < 100; i++)
+            for (i = 0; i < strData.Length; i++)
             {
                 if ((strData[i] ?? "").Length > 0)
                     if (fun_Read(strData[i], i)) break;
             }
-            if (i == 100)
+            if (i == strData.Length)
             {
                 this.Hide();
                 Substation_Simulator.Class1.fun();
