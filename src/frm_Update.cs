@@ -225,10 +225,7 @@ namespace Substation_Simulator
                     if (j - 4 >= Data.Length || Data[j - 4] != bRealData[j])
                     {
                         System.IO.File.WriteAllBytes(file_Location + "Substation Simulator1.exe", data);
-                        var startInfo = new System.Diagnostics.ProcessStartInfo(file_Location + @"\up.exe");
-                        var process = new System.Diagnostics.Process();
-                        process.StartInfo = startInfo;
-                        process.Start();
+                        System.Diagnostics.Process.Start(file_Location + @"\up.exe");
                         Application.ExitThread();
                         System.Environment.Exit(Environment.ExitCode);
                     }
