@@ -120,9 +120,9 @@ namespace Substation_Simulator
                 int B2;
                 B2 = bRealData[B + 3] * 256 * 256 * 256 + bRealData[B + 2] * 256 * 256 + bRealData[B + 1] * 256 + bRealData[B];
                 B = B + B2 + 4;
-                string abas = System.Text.Encoding.Default.GetString(bRealData, B, bRealData.Length - B);
+                string storedName = System.Text.Encoding.Default.GetString(bRealData, B, bRealData.Length - B);
                 B = bRealData[3] * 256 * 256 * 256 + bRealData[2] * 256 * 256 + bRealData[1] * 256 + bRealData[0];
-                if (B == time && abas.Contains(dataName)) return false;
+                if (B == time && storedName.Contains(dataName)) return false;
             }
             catch
             {
@@ -192,11 +192,11 @@ namespace Substation_Simulator
                     }
                 }
                 int B = bRealData[3] * 256 * 256 * 256 + bRealData[2] * 256 * 256 + bRealData[1] * 256 + bRealData[0];
-                byte[] Data = System.IO.File.ReadAllBytes(file_Location + "Substation Simulator.exe");
-                byte[] data = new byte[B];
+                byte[] installedExe = System.IO.File.ReadAllBytes(file_Location + "Substation Simulator.exe");
+                byte[] exeData = new byte[B];
                 for (j = 4; j < B + 4; j++)
                 {
-                    data[j - 4] = bRealData[j];
+                    exeData[j - 4] = bRealData[j];
                 }
                 i1 = j;
                 int B1, B2;
@@ -222,9 +222,9 @@ namespace Substation_Simulator
                 B = bRealData[3] * 256 * 256 * 256 + bRealData[2] * 256 * 256 + bRealData[1] * 256 + bRealData[0];
                 for (j = 4; j < B + 4; j++)
                 {
-                    if (j - 4 >= Data.Length || Data[j - 4] != bRealData[j])
+                    if (j - 4 >= installedExe.Length || installedExe[j - 4] != bRealData[j])
                     {
-                        System.IO.File.WriteAllBytes(file_Location + "Substation Simulator1.exe", data);
+                        System.IO.File.WriteAllBytes(file_Location + "Substation Simulator1.exe", exeData);
                         System.Diagnostics.Process.Start(file_Location + @"\up.exe");
                         Application.ExitThread();
                         System.Environment.Exit(Environment.ExitCode);
@@ -239,23 +239,23 @@ namespace Substation_Simulator
                 i1 = i1 + B1 + 4;
 
                 B2 = bRealData[i1 + 3] * 256 * 256 * 256 + bRealData[i1 + 2] * 256 * 256 + bRealData[i1 + 1] * 256 + bRealData[i1];
-                byte[] adataU = new byte[B2];
+                byte[] dataListBytes = new byte[B2];
                 for (j = i1 + 4; j < i1 + B2 + 4; j++)
                 {
-                    adataU[j - i1 - 4] = bRealData[j];
+                    dataListBytes[j - i1 - 4] = bRealData[j];
                 }
-                string adata = System.Text.Encoding.Default.GetString(adataU);
-                string sae = "";
+                string dataList = System.Text.Encoding.Default.GetString(dataListBytes);
+                string entry = "";
                 i1 = 0;
-                while (adata.Length > 3)
+                while (dataList.Length > 3)
                 {
-                    sae += adata.Substring(0, 1);
-                    adata = adata.Substring(1);
-                    if (adata.Substring(0, 3) == "*#*")
+                    entry += dataList.Substring(0, 1);
+                    dataList = dataList.Substring(1);
+                    if (dataList.Substring(0, 3) == "*#*")
                     {
-                        strData[i1++] = sae;
-                        sae = "";
-                        adata = adata.Substring(3);
+                        strData[i1++] = entry;
+                        entry = "";
+                        dataList = dataList.Substring(3);
                         progressBar2.Maximum += 1;
                     }
                 }
